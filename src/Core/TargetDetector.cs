@@ -240,7 +240,7 @@ namespace LSNetwork.Core
         /// Uses the same hash cache as the scanner, so it matches exactly the traffic models the
         /// scanner recognizes.
         /// </summary>
-        public static List<Prop> GetNearbyTrafficLightProps(Vector3 pos, float radius)
+        public static Prop[] GetNearbyTrafficLightProps(Vector3 pos, float radius)
         {
             EnsureHashesCached();
             var list = new List<Prop>();
@@ -248,7 +248,7 @@ namespace LSNetwork.Core
             {
                 if (p.Exists() && _trafficHashes.Contains(p.Model.Hash)) list.Add(p);
             }
-            return list;
+            return list.ToArray();
         }
     }
 }

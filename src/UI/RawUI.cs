@@ -38,8 +38,16 @@ namespace LSNetwork.UI
         /// <summary>Draws a line of screen-space text at fraction-of-screen coords. Long strings are split into several
         /// <c>ADD_TEXT_COMPONENT_SUBSTRING_PLAYER_NAME</c> components so they aren't truncated.</summary>
         public static void Text(string text, float x, float y, float scale, Color c,
-                                TextAlign align = TextAlign.Left, int font = 4, bool dropShadow = true, bool outline = false)
+                                TextAlign align = TextAlign.Left, int font = 4, bool dropShadow = true, bool outline = false,
+                                bool drawBackdrop = false)
         {
+            // The backdrop is an estimate from the text's length and scale, placed by the alignment.
+            if (drawBackdrop)
+            {
+                float w = (text ?? "").Length * scale * 0.018f, h = scale * 0.06f, pad = 0.006f;
+                float left = align == TextAlign.Center ? x - w * 0.5f : align == TextAlign.Right ? x - w : x;
+                Rect(left - pad, y - pad, w + pad * 2f, h + pad * 2f, HudTheme.Background);
+            }
             Function.Call(Hash.SET_TEXT_FONT, font);
             Function.Call(Hash.SET_TEXT_SCALE, scale, scale);
             Function.Call(Hash.SET_TEXT_COLOUR, c.R, c.G, c.B, c.A);
