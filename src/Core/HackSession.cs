@@ -292,6 +292,8 @@ namespace LSNetwork.Core
 
         public void PushMenu(CustomMenu menu) { _menuStack.Push(menu); }
 
+        public void PopMenu() { _menuStack.Pop(); }
+
         public void Notify(string message)
         {
             GTA.UI.Notification.Show(message, false);

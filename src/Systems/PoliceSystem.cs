@@ -85,8 +85,7 @@ namespace LSNetwork.Systems
                 Function.Call((Hash)0x67C540AA08E4A6F5, -1, "Explosion_Distant", "GTAO_FM_Events_Soundset", true);
                 Dispatch(location, "SHOTS FIRED", session);
             }));
-            // This Back item does nothing, unlike the main menu's Back, which returns to the scan.
-            menu.Items.Add(new MenuItem("< Back", () => { }));
+            menu.Items.Add(new MenuItem("< Back", session.PopMenu));
 
             return menu;
         }
