@@ -47,6 +47,8 @@ namespace GTA
         public Ped Character { get; set; }
         public int WantedLevel { get; set; }
         public int Money { get; set; }
+
+        public override string ToString() => "Player";
     }
 
     public static class Game
