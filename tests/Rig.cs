@@ -6,6 +6,7 @@ using GTA.Math;
 using GTA.Native;
 using GTA.UI;
 using LSNetwork.Config;
+using LSNetwork.UI;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -23,6 +24,8 @@ namespace LSNetwork.Tests
         public readonly Ped Player;
         /// <summary>The lines of text drawn in the last frame.</summary>
         public List<string> Screen { get; private set; } = new List<string>();
+        /// <summary>The last line drawn in the highlight colour in the last frame: the selected menu row.</summary>
+        public string Selected { get; private set; }
         /// <summary>Every line of text drawn since the rig was made, frame after frame.</summary>
         public readonly List<string> Drawn = new List<string>();
 
@@ -61,9 +64,18 @@ namespace LSNetwork.Tests
                 Game.NextFrame(frame);
                 int start = Function.Log.Count;
                 Main.RaiseTick();
-                Screen = Function.Log.Skip(start)
-                    .Where(c => c.Hash == Hash.ADD_TEXT_COMPONENT_SUBSTRING_PLAYER_NAME)
-                    .Select(c => (string)c.Arguments[0]).ToList();
+                Screen = new List<string>();
+                bool highlight = false;
+                foreach (NativeCall call in Function.Log.Skip(start))
+                {
+                    if (call.Hash == Hash.SET_TEXT_COLOUR)
+                        highlight = call.Arguments.Take(3).SequenceEqual(new object[] { HudTheme.NeonGreen.R, HudTheme.NeonGreen.G, HudTheme.NeonGreen.B });
+                    else if (call.Hash == Hash.ADD_TEXT_COMPONENT_SUBSTRING_PLAYER_NAME)
+                    {
+                        Screen.Add((string)call.Arguments[0]);
+                        if (highlight) Selected = Screen.Last();
+                    }
+                }
                 Drawn.AddRange(Screen);
             }
         }
@@ -90,11 +102,10 @@ namespace LSNetwork.Tests
             Press(Config.InteractKey);
         }
 
-        /// <summary>Moves down from the first row of a fresh menu to the row with that label and selects it.</summary>
+        /// <summary>Moves down the menu until the row with that label is selected, then selects it.</summary>
         public void Choose(string label)
         {
-            int row = Screen.IndexOf(label) - 1;
-            for (int i = 0; i < row; i++) Press(Config.NavigateDownKey);
+            for (int i = 0; i < 30 && Selected != label; i++) Press(Config.NavigateDownKey);
             Press(Config.SelectKey);
         }
     }
