@@ -139,18 +139,18 @@ namespace LSNetwork.Example
             GameplayCamera.Position = CameraPosition;
             GameplayCamera.Direction = At(1f, 330f);
 
-            Add("car", Driven(World.CreateVehicle(new Model("comet2"), At(12f, 0f)), VehicleClass.Sports, 12f));
-            Add("traffic", Driven(World.CreateVehicle(new Model("sultan"), At(16f, 50f)), VehicleClass.Sedans, 8f));
-            Add("light", World.CreateProp(new Model("prop_traffic_01a"), At(14f, 90f), false, false));
+            Named["car"] = Driven(World.CreateVehicle(new Model("comet2"), At(12f, 0f)), VehicleClass.Sports, 12f);
+            Named["traffic"] = Driven(World.CreateVehicle(new Model("sultan"), At(16f, 50f)), VehicleClass.Sedans, 8f);
+            Named["light"] = World.CreateProp(new Model("prop_traffic_01a"), At(14f, 90f), false, false);
             Vehicle police = Driven(World.CreateVehicle(new Model(VehicleHash.Police), At(13f, 140f)), VehicleClass.Emergency, 0f);
             police.Driver.PedType = PedType.Cop;
-            Add("police", police);
-            Add("train", Driven(World.CreateVehicle(new Model("freight"), At(17f, 190f)), VehicleClass.Sedans, 10f));
-            Add("atm", World.CreateProp(new Model("prop_atm_01"), At(8f, 240f), false, false));
-            Add("power", World.CreateProp(new Model("prop_elecbox_01a"), At(10f, 300f), false, false));
-            Add("ped1", World.CreatePed(new Model("a_m_y_business_01"), At(3f, 20f)));
-            Add("ped2", World.CreatePed(new Model("a_f_y_tourist_01"), At(4f, 160f)));
-            Add("ped3", World.CreatePed(new Model("a_m_m_skater_01"), At(5f, 270f)));
+            Named["police"] = police;
+            Named["train"] = Driven(World.CreateVehicle(new Model("freight"), At(17f, 190f)), VehicleClass.Sedans, 10f);
+            Named["atm"] = World.CreateProp(new Model("prop_atm_01"), At(8f, 240f), false, false);
+            Named["power"] = World.CreateProp(new Model("prop_elecbox_01a"), At(10f, 300f), false, false);
+            Named["ped1"] = World.CreatePed(new Model("a_m_y_business_01"), At(3f, 20f));
+            Named["ped2"] = World.CreatePed(new Model("a_f_y_tourist_01"), At(4f, 160f));
+            Named["ped3"] = World.CreatePed(new Model("a_m_m_skater_01"), At(5f, 270f));
 
             Console.WriteLine("World (the player on foot at " + player.Position + "):");
             foreach (var pair in Named)
@@ -165,11 +165,6 @@ namespace LSNetwork.Example
             vehicle.Mods.LicensePlate = "LS" + vehicle.Handle.ToString("000");
             vehicle.CreatePedOnSeat(VehicleSeat.Driver, new Model("a_m_y_business_01"));
             return vehicle;
-        }
-
-        private static void Add(string name, Entity entity)
-        {
-            Named[name] = entity;
         }
 
         /// <summary>A point on the ground at that distance and bearing (degrees from +X) from the origin.</summary>
