@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using GTA;
 using GTA.Math;
 using GTA.Native;
@@ -189,6 +190,16 @@ namespace LSNetwork.Tests
         {
             byte[] file = Wav(("LIST", new byte[5]), ("data", Samples(1000)));
             Assert.Equal(Wav(("LIST", new byte[5]), ("data", Samples(500))), Scale(file, 0.5f));
+        }
+
+        [Fact]
+        public async Task AChunkSizeOfMinusEightAsSignedEndsTheWalkInsteadOfLoopingForever()
+        {
+            byte[] file = Wav(("fmt ", new byte[16]), ("data", Samples(1000)));
+            BitConverter.GetBytes(-8).CopyTo(file, 16);
+            Task<byte[]> scaling = Task.Run(() => Scale(file, 0.5f));
+            Assert.Same(scaling, await Task.WhenAny(scaling, Task.Delay(5000)));
+            Assert.Equal(file, await scaling);
         }
 
         [Fact]

@@ -55,18 +55,18 @@ namespace LSNetwork.Core
             while (pos + 8 <= bytes.Length)
             {
                 string id = Encoding.ASCII.GetString(bytes, pos, 4);
-                // Size is little-endian; a negative or huge value can push pos past the end, which
-                // ends the loop.
-                int size = BitConverter.ToInt32(bytes, pos + 4);
+                // Size is unsigned little-endian; a size that runs past the end of the file takes pos
+                // to the end, which ends the loop.
+                long size = BitConverter.ToUInt32(bytes, pos + 4);
                 int dataStart = pos + 8;
                 if (id == "data")
                 {
-                    dataLength = size;
+                    dataLength = (int)Math.Min(size, bytes.Length - dataStart);
                     return dataStart;
                 }
                 // A chunk with an odd size is followed by one pad byte, e.g. size 5 means the next
                 // chunk starts 14 bytes after pos.
-                pos = dataStart + size + (size % 2); // chunks are word-aligned
+                pos = (int)Math.Min(dataStart + size + (size % 2), bytes.Length); // chunks are word-aligned
             }
             return -1;
         }
