@@ -62,12 +62,15 @@ namespace LSNetwork.Tests
         }
 
         [Fact]
-        public void VehicleSystemLocksTheDoorsAndFalseFlagSendsPoliceAfterTheDriver()
+        public void VehicleSystemThrottlesLocksTheDoorsAndFalseFlagSendsPoliceAfterTheDriver()
         {
             var rig = new Rig();
             Vehicle car = Rig.Car(new Vector3(0f, 12f, 0f));
             Ped driver = car.Driver;
             rig.Connect(car);
+
+            rig.Choose("Full Throttle");
+            Assert.Equal(new object[] { driver, car, 23, 4000 }, Rig.Calls(Hash.TASK_VEHICLE_TEMP_ACTION).Single().Arguments);
 
             rig.Choose("Lock Doors");
             Assert.Equal(VehicleLockStatus.Locked, car.LockStatus);
@@ -128,7 +131,7 @@ namespace LSNetwork.Tests
         }
 
         [Fact]
-        public void TrafficSystemAllRedOverridesTheLightsAndBrakesTheDriver()
+        public void TrafficSystemAllRedOverridesTheLightsAndBrakesTheDriverAndAllGreenAccelerates()
         {
             var rig = new Rig();
             Prop light = Rig.Prop("prop_traffic_01a", new Vector3(0f, 14f, 0f));
@@ -141,6 +144,9 @@ namespace LSNetwork.Tests
             Assert.Equal(new object[] { light, 1 }, red.Arguments);
             NativeCall brake = Rig.Calls(Hash.TASK_VEHICLE_TEMP_ACTION).Single();
             Assert.Equal(new object[] { car.Driver, car, 1, 3000 }, brake.Arguments);
+
+            rig.Choose("All Green");
+            Assert.Equal(new object[] { car.Driver, car, 23, 3000 }, Rig.Calls(Hash.TASK_VEHICLE_TEMP_ACTION).Last().Arguments);
         }
 
         [Fact]
@@ -173,7 +179,7 @@ namespace LSNetwork.Tests
         }
 
         [Fact]
-        public void ChaosMenuEmpBlastDisablesEveryVehicleWithin60MetresButThePlayers()
+        public void ChaosMenuEmpBlastDisablesEveryVehicleWithin60MetresButThePlayersAndTheChaseHeliFollowsTheSuspect()
         {
             var rig = new Rig();
             Vehicle own = Rig.Car(Vector3.Zero);
@@ -190,6 +196,10 @@ namespace LSNetwork.Tests
             Assert.True(own.IsEngineRunning);
             Assert.True(far.IsEngineRunning);
             Assert.Equal(new object[] { near, true }, Rig.Calls(Hash.SET_VEHICLE_UNDRIVEABLE).Single().Arguments);
+
+            rig.Choose("Massive Police Chase");
+            NativeCall heli = Rig.Calls(Hash.TASK_HELI_CHASE).Single();
+            Assert.Equal(new object[] { 0f, 0f, 60f }, heli.Arguments.Skip(2));
         }
 
         [Fact]

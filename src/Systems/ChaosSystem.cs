@@ -161,8 +161,9 @@ namespace LSNetwork.Systems
                 Ped heliPilot = heliVehicle.CreatePedOnSeat(VehicleSeat.Driver, copModel);
                 if (heliPilot != null && heliPilot.Exists())
                 {
+                    // The chase offset is relative to the suspect: the heli follows 60 m above it.
                     if (suspect != null && suspect.Exists())
-                        Function.Call(Hash.TASK_HELI_CHASE, heliPilot, suspect, suspect.Position.X, suspect.Position.Y, suspect.Position.Z);
+                        Function.Call(Hash.TASK_HELI_CHASE, heliPilot, suspect, 0f, 0f, 60f);
                     else
                         Function.Call((Hash)0x480142959D337D00, heliPilot, heliVehicle, 40f, 0);
 

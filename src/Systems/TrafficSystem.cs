@@ -125,9 +125,9 @@ namespace LSNetwork.Systems
 
         private static void AccelerateAction(Ped driver)
         {
-            // Temporary action 6 for 3000 ms; AccelerateAction and BrakeAction differ only in this
-            // code.
-            Function.Call(Hash.TASK_VEHICLE_TEMP_ACTION, driver, driver.CurrentVehicle, 6, 3000);
+            // Temporary action 23 (accelerate) for 3000 ms; AccelerateAction and BrakeAction differ
+            // only in this code.
+            Function.Call(Hash.TASK_VEHICLE_TEMP_ACTION, driver, driver.CurrentVehicle, 23, 3000);
         }
 
         private static void BrakeAction(Ped driver)

@@ -50,7 +50,7 @@ namespace LSNetwork.Systems
                 Ped driver = vehicle.Driver;
                 if (driver != null && driver.Exists())
                 {
-                    Function.Call(Hash.TASK_VEHICLE_TEMP_ACTION, driver, vehicle, 6, 4000);
+                    Function.Call(Hash.TASK_VEHICLE_TEMP_ACTION, driver, vehicle, 23, 4000);
                 }
                 session.Notify("~r~Full throttle~w~ forced.");
             }, null));
