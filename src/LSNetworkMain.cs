@@ -33,12 +33,13 @@ namespace LSNetwork
         }
 
         /// <summary>
-        /// On script abort the session closes and tracked chaos entities are cleared.
+        /// On script abort the session closes, tracked chaos entities are cleared and alarms stop.
         /// </summary>
         private void OnAborted(object sender, EventArgs e)
         {
             _session.Close();
             ChaosEntityTracker.Clear();
+            AlarmSoundTracker.Clear();
         }
     }
 }

@@ -84,6 +84,13 @@ namespace LSNetwork.Systems
             catch { return null; }
         }
 
+        /// <summary>Ends every active alarm at once, freeing what each holds as Tick does.</summary>
+        public static void Clear()
+        {
+            foreach (Alarm t in Active) t.EndTime = 0;
+            Tick();
+        }
+
         public static void Tick()
         {
             if (Active.Count == 0) return;

@@ -130,8 +130,9 @@ namespace LSNetwork.Systems
         {
             if (cop == null || !cop.Exists()) return;
             Function.Call(Hash.SET_CURRENT_PED_WEAPON, cop, 3220176749u, true);
-            // Turning toward the ATM runs for 1500 ms before the guard task.
+            // The guard task replaces the turn task at once, so the cop is also set facing the ATM.
             Function.Call(Hash.TASK_TURN_PED_TO_FACE_COORD, cop, facePos.X, facePos.Y, facePos.Z, 1500);
+            cop.Heading = (facePos - cop.Position).ToHeading();
             Function.Call(Hash.TASK_GUARD_CURRENT_POSITION, cop, 3.0f, 15.0f, true);
             // Guard tasks are pinned, and this is the last step, so the guard leaves the tracker.
             SpawnHelper.PinTask(cop);

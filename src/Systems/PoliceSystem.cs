@@ -42,8 +42,8 @@ namespace LSNetwork.Systems
             menu.Items.Add(new MenuItem("Police Tracker", () =>
             {
                 if (!vehicle.Exists()) return;
-                // Each press adds another blip; earlier blips are not removed.
-                Blip blip = vehicle.AddBlip();
+                // A second press restyles the blip already on the patrol instead of adding another.
+                Blip blip = vehicle.AttachedBlip ?? vehicle.AddBlip();
                 blip.Sprite = BlipSprite.PoliceCar;
                 blip.Color = BlipColor.Blue;
                 blip.IsFlashing = true;

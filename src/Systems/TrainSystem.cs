@@ -62,8 +62,8 @@ namespace LSNetwork.Systems
             menu.Items.Add(new MenuItem("Track Train", delegate
             {
                 if (!train.Exists()) return;
-                // Each selection adds another blip to the same train; nothing here removes them.
-                Blip blip = train.AddBlip();
+                // A second selection restyles the blip already on the train instead of adding another.
+                Blip blip = train.AttachedBlip ?? train.AddBlip();
                 blip.Sprite = BlipSprite.Standard;
                 blip.Color = BlipColor.Yellow;
                 blip.IsFlashing = true;

@@ -156,7 +156,7 @@ namespace LSNetwork.Systems
             menu.Items.Add(new MenuItem("Track Vehicle", delegate
             {
                 if (!vehicle.Exists()) return;
-                Blip blip = vehicle.AddBlip();
+                Blip blip = vehicle.AttachedBlip ?? vehicle.AddBlip();
                 blip.Sprite = BlipSprite.Standard;
                 blip.Color = BlipColor.Blue;
                 blip.IsFlashing = true;

@@ -21,7 +21,7 @@ namespace LSNetwork.UI
         {
             _timer = 0f;
             _step = 0;
-            _beeped = false;
+            _beeped = true;
             RawUI.PlayerBeep();
         }
 
@@ -31,7 +31,7 @@ namespace LSNetwork.UI
             // Step timing uses real frame time, so each of the three steps lasts about 0.55s
             // regardless of frame rate.
             _timer += Game.LastFrameTime;
-            // Plays one beep per Reset, on the first Update after it.
+            // Reset has beeped already, so Update plays no start beep of its own.
             if (!_beeped) { RawUI.PlayerBeep(); _beeped = true; }
             if (_timer >= StepSeconds)
             {

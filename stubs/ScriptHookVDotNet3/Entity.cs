@@ -85,6 +85,8 @@ namespace GTA
         /// <summary>The ped bone this entity is attached to, or null.</summary>
         public PedBone AttachedBone { get; private set; }
         public List<Blip> Blips { get; } = new List<Blip>();
+        public Blip AttachedBlip => Blips.Count > 0 ? Blips[0] : null;
+        public float Heading { get; set; }
 
         /// <summary>An attached entity stands at its bone.</summary>
         public virtual Vector3 Position

@@ -25,6 +25,8 @@ namespace GTA.Math
         public float DistanceTo(Vector3 position) => (position - this).Length();
         public static float Distance(Vector3 a, Vector3 b) => (a - b).Length();
         public static float Dot(Vector3 a, Vector3 b) => a.X * b.X + a.Y * b.Y + a.Z * b.Z;
+        /// <summary>Degrees from north (+Y), counterclockwise: +X is 270.</summary>
+        public float ToHeading() => (float)((System.Math.Atan2(-X, Y) * 180.0 / System.Math.PI + 360.0) % 360.0);
 
         /// <summary>A point at the given distance from this one, at a random bearing on the flat.</summary>
         public Vector3 Around(float distance)
