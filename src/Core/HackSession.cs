@@ -89,7 +89,7 @@ namespace LSNetwork.Core
             {
                 ped.IsVisible = true;
                 ped.IsPositionFrozen = false;
-                Function.Call(GTA.Native.Hash.SET_ENTITY_COLLISION, ped, true, true);
+                Function.Call(Hash.SET_ENTITY_COLLISION, ped, true, true);
             }
         }
 
@@ -258,8 +258,7 @@ namespace LSNetwork.Core
             }
 
             // Keep a targeted vehicle from being despawned while the hack is in progress.
-            Entity e = _activeTarget.Entity;
-            Vehicle veh = e as Vehicle;
+            Vehicle veh = _activeTarget.Entity as Vehicle;
             // Persistence is set but never cleared here, so a connected vehicle stays in the world
             // after the session ends.
             if (veh != null && veh.Exists()) veh.IsPersistent = true;
@@ -296,7 +295,7 @@ namespace LSNetwork.Core
 
         public void Notify(string message)
         {
-            GTA.UI.Notification.Show(message, false);
+            Notification.Show(message, false);
         }
 
         public void RaiseWanted(int stars)

@@ -222,8 +222,8 @@ namespace LSNetwork.Core
             {
                 // First lookup gives the model's label key; the second maps that key to display
                 // text.
-                string labelKey = Function.Call<string>(GTA.Native.Hash.GET_DISPLAY_NAME_FROM_VEHICLE_MODEL, v.Model.Hash);
-                string label = Function.Call<string>(GTA.Native.Hash.GET_FILENAME_FOR_AUDIO_CONVERSATION, labelKey);
+                string labelKey = Function.Call<string>(Hash.GET_DISPLAY_NAME_FROM_VEHICLE_MODEL, v.Model.Hash);
+                string label = Function.Call<string>(Hash.GET_FILENAME_FOR_AUDIO_CONVERSATION, labelKey);
                 // When the text lookup yields nothing, or the literal "NULL", the raw label key is
                 // shown uppercased instead.
                 if (string.IsNullOrWhiteSpace(label) || label == "NULL")

@@ -83,7 +83,7 @@ namespace LSNetwork.Systems
             {
                 // Only the first match is back-dated; any duplicate entry for the same entity
                 // keeps its own time.
-                if (Tracked[i].Item1 == entity)
+                if (Tracked[i].Entity == entity)
                 {
                     Tracked[i] = (entity, Game.GameTime - LifetimeMs);
                     return;

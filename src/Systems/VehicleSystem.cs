@@ -218,7 +218,7 @@ namespace LSNetwork.Systems
             driver.IsPersistent = true;
             SpawnHelper.PinTask(driver);
 
-            ChaosEntityTracker.Track(new Entity[] { vehicle, driver });
+            ChaosEntityTracker.Track(vehicle, driver);
 
             Model policeModel = new Model(VehicleHash.Police);
             Model pedModel = new Model(PedHash.Cop01SMY);
@@ -256,7 +256,7 @@ namespace LSNetwork.Systems
                     Function.Call(Hash.TASK_VEHICLE_CHASE, officer, driver);
                     SpawnHelper.PinTask(officer);
 
-                    ChaosEntityTracker.Track(new Entity[] { cruiser, officer });
+                    ChaosEntityTracker.Track(cruiser, officer);
 
                     // Passenger officer.
                     Ped passenger = cruiser.CreatePedOnSeat(VehicleSeat.Passenger, pedModel);
