@@ -232,8 +232,8 @@ namespace LSNetwork.Systems
                 return;
             }
 
-            Function.Call((Hash)0x16469284DB8C62B5, trainVehicle, 65f); // SET_TRAIN_CRUISE_SPEED
-            Function.Call((Hash)0xAA0BC91BE0B796E3, trainVehicle, 65f); // SET_TRAIN_SPEED
+            Function.Call(Hash.SET_TRAIN_CRUISE_SPEED, trainVehicle, 65f);
+            Function.Call(Hash.SET_TRAIN_SPEED, trainVehicle, 65f);
 
             session.Notify("~r~TRAIN DISASTER~w~ - runaway train triggered.");
         }
@@ -271,8 +271,8 @@ namespace LSNetwork.Systems
                 // moving, driven or empty.
                 if (!v.Exists() || v == playerVehicle) continue;
                 v.IsEngineRunning = false;
-                Function.Call((Hash)0x8ABA6AF54B942B95, v, true); // SET_VEHICLE_UNDRIVEABLE
-                Function.Call((Hash)0x34E710FF01247C5A, v, 1);    // SET_VEHICLE_LIGHTS
+                Function.Call(Hash.SET_VEHICLE_UNDRIVEABLE, v, true);
+                Function.Call(Hash.SET_VEHICLE_LIGHTS, v, 1);
                 disabled++;
             }
 
@@ -309,8 +309,8 @@ namespace LSNetwork.Systems
             foreach (Vehicle v in World.GetNearbyVehicles(center, 60f))
             {
                 if (!v.Exists()) continue;
-                Function.Call((Hash)0xCDE5E70C1DDB954C, v, true);  // SET_VEHICLE_ALARM
-                Function.Call((Hash)0xB8FF7AB45305C345, v);         // START_VEHICLE_ALARM
+                Function.Call(Hash.SET_VEHICLE_ALARM, v, true);
+                Function.Call(Hash.START_VEHICLE_ALARM, v);
                 alarms++;
             }
 

@@ -180,8 +180,7 @@ namespace LSNetwork.Systems
                 if (cop == null || !cop.Exists())
                     continue;
 
-                // TASK_COMBAT_PED
-                Function.Call((Hash)0xF166E48407BAC484, cop, innocent, 0, 16);
+                Function.Call(Hash.TASK_COMBAT_PED, cop, innocent, 0, 16);
                 engaged++;
             }
 

@@ -9,8 +9,7 @@ using System.Linq;
 namespace GTA.Native
 {
     /// <summary>
-    /// Natives by name. Where the mod names a native's hash, the member carries that value, so a
-    /// call by name and a call by hash are logged alike.
+    /// Natives by name.
     /// </summary>
     public enum Hash : ulong
     {
@@ -50,11 +49,18 @@ namespace GTA.Native
         SET_TEXT_RIGHT_JUSTIFY,
         SET_TEXT_SCALE,
         SET_TEXT_WRAP,
+        SET_TRAIN_CRUISE_SPEED,
+        SET_TRAIN_SPEED,
+        SET_VEHICLE_ALARM,
         SET_VEHICLE_ENGINE_ON,
         SET_VEHICLE_FORWARD_SPEED,
+        SET_VEHICLE_LIGHTS,
+        SET_VEHICLE_UNDRIVEABLE,
         START_PARTICLE_FX_NON_LOOPED_AT_COORD,
+        START_VEHICLE_ALARM,
         STOP_ANIM_TASK,
         STOP_SOUND,
+        TASK_COMBAT_PED,
         TASK_FOLLOW_NAV_MESH_TO_COORD,
         TASK_GO_TO_COORD_ANY_MEANS,
         TASK_GUARD_CURRENT_POSITION,
@@ -69,13 +75,6 @@ namespace GTA.Native
         TASK_VEHICLE_TEMP_ACTION,
         TRAFFIC_LIGHT_OVERRIDE,
         USE_PARTICLE_FX_ASSET,
-        SET_TRAIN_CRUISE_SPEED = 0x16469284DB8C62B5,
-        SET_TRAIN_SPEED = 0xAA0BC91BE0B796E3,
-        SET_VEHICLE_UNDRIVEABLE = 0x8ABA6AF54B942B95,
-        SET_VEHICLE_LIGHTS = 0x34E710FF01247C5A,
-        SET_VEHICLE_ALARM = 0xCDE5E70C1DDB954C,
-        START_VEHICLE_ALARM = 0xB8FF7AB45305C345,
-        TASK_COMBAT_PED = 0xF166E48407BAC484,
     }
 
     /// <summary>
