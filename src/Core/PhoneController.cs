@@ -11,8 +11,8 @@ namespace LSNetwork.Core
     /// </summary>
     public sealed class PhoneController
     {
-        private const string PhoneModel1 = "prop_npc_phone_02";
-        private const string PhoneModel2 = "prop_phone_ing";
+        private const string PhoneModel = "prop_npc_phone_02";
+        private const string FallbackPhoneModel = "prop_phone_ing";
         private const string AnimDict = "cellphone@";
         private const string AnimClip = "cellphone_text_read_base";
         /// <summary>
@@ -146,11 +146,11 @@ namespace LSNetwork.Core
 
         private void SpawnAndAttach(Ped ped)
         {
-            Model model = new Model(PhoneModel1);
+            Model model = new Model(PhoneModel);
             // Falls back to the second model when the first is not in the game data or fails to
             // load within 500 ms.
             if (!model.IsInCdImage || !model.Request(500))
-                model = new Model(PhoneModel2);
+                model = new Model(FallbackPhoneModel);
 
             if (model.IsInCdImage) model.Request(500);
 

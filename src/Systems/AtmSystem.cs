@@ -94,14 +94,14 @@ namespace LSNetwork.Systems
         {
             // The unit guards the nearest known ATM, which may differ from the scanned position.
             Vector3 atmPos = AtmLocations.FindNearest(scannedPos);
-            Model copHash = new Model(VehicleHash.Police);
-            Model pedHash = new Model(PedHash.Cop01SMY);
+            Model copCarModel = new Model(VehicleHash.Police);
+            Model copModel = new Model(PedHash.Cop01SMY);
 
             // Each failure path frees both models before returning.
-            if (!ModelLoader.RequestAndWait(copHash, 1500) || !ModelLoader.RequestAndWait(pedHash, 1500))
+            if (!ModelLoader.RequestAndWait(copCarModel, 1500) || !ModelLoader.RequestAndWait(copModel, 1500))
             {
-                copHash.MarkAsNoLongerNeeded();
-                pedHash.MarkAsNoLongerNeeded();
+                copCarModel.MarkAsNoLongerNeeded();
+                copModel.MarkAsNoLongerNeeded();
                 session.Notify("ATM taken ~r~offline~w~ - dispatch failed to load.");
                 return;
             }
@@ -110,17 +110,17 @@ namespace LSNetwork.Systems
             Vector3 spawn = SpawnHelper.SafeStreetSpawn(atmPos, 40f, 70f, 5);
 
             // A zero vector from SafeStreetSpawn means no spot was found, so no car is created.
-            Vehicle car = spawn != Vector3.Zero ? World.CreateVehicle(copHash, spawn, 0f) : null;
+            Vehicle car = spawn != Vector3.Zero ? World.CreateVehicle(copCarModel, spawn, 0f) : null;
             if (car == null || !car.Exists())
             {
-                copHash.MarkAsNoLongerNeeded();
-                pedHash.MarkAsNoLongerNeeded();
+                copCarModel.MarkAsNoLongerNeeded();
+                copModel.MarkAsNoLongerNeeded();
                 session.Notify("ATM taken ~r~offline~w~ - no unit available.");
                 return;
             }
 
-            Ped driver = car.CreatePedOnSeat(VehicleSeat.Driver, pedHash);
-            Ped passenger = car.CreatePedOnSeat(VehicleSeat.Passenger, pedHash);
+            Ped driver = car.CreatePedOnSeat(VehicleSeat.Driver, copModel);
+            Ped passenger = car.CreatePedOnSeat(VehicleSeat.Passenger, copModel);
             GiveRifle(driver);
             GiveRifle(passenger);
 
@@ -149,8 +149,8 @@ namespace LSNetwork.Systems
             AtmGuardTracker.Register(car, driver, passenger, atmPos);
 
             // Models are freed after spawning; the created entities keep existing.
-            copHash.MarkAsNoLongerNeeded();
-            pedHash.MarkAsNoLongerNeeded();
+            copCarModel.MarkAsNoLongerNeeded();
+            copModel.MarkAsNoLongerNeeded();
             session.Notify("ATM taken ~r~offline~w~ - security ~b~dispatched~w~.");
         }
 

@@ -24,10 +24,10 @@ namespace LSNetwork.Systems
         private const float JunctionRadius = 50f;
 
         // TRAFFIC_LIGHT_OVERRIDE: Green=0, Red=1, Amber=2, None=3 (normal cycling).
-        private const int Tlo_Green = 0;
-        private const int Tlo_Red = 1;
-        private const int Tlo_Amber = 2;
-        private const int Tlo_None = 3;
+        private const int OverrideGreen = 0;
+        private const int OverrideRed = 1;
+        private const int OverrideAmber = 2;
+        private const int OverrideNone = 3;
 
         public CustomMenu BuildMenu(Target target, HackSession session)
         {
@@ -38,21 +38,21 @@ namespace LSNetwork.Systems
 
             menu.Items.Add(new MenuItem("All Green", delegate
             {
-                OverrideJunction(pos, Tlo_Green);
+                OverrideJunction(pos, OverrideGreen);
                 ForEachNearbyDriver(pos, delegate(Ped driver) { AccelerateAction(driver); });
                 session.Notify("Signals forced ~g~ALL GREEN~w~.");
             }, null));
 
             menu.Items.Add(new MenuItem("All Red", delegate
             {
-                OverrideJunction(pos, Tlo_Red);
+                OverrideJunction(pos, OverrideRed);
                 ForEachNearbyDriver(pos, delegate(Ped driver) { BrakeAction(driver); });
                 session.Notify("Signals forced ~r~ALL RED~w~.");
             }, null));
 
             menu.Items.Add(new MenuItem("Blinking Yellow", delegate
             {
-                OverrideJunction(pos, Tlo_Amber);
+                OverrideJunction(pos, OverrideAmber);
                 session.Notify("Signals set to ~y~BLINKING YELLOW~w~.");
             }, null));
 
@@ -78,7 +78,7 @@ namespace LSNetwork.Systems
 
             menu.Items.Add(new MenuItem("Traffic Chaos", delegate
             {
-                OverrideJunction(pos, Tlo_Green);
+                OverrideJunction(pos, OverrideGreen);
                 ForEachNearbyDriver(pos, delegate(Ped driver)
                 {
                     // Unlike the other actions this replaces the driver's task outright instead of
@@ -90,14 +90,14 @@ namespace LSNetwork.Systems
 
             menu.Items.Add(new MenuItem("Green Wave", delegate
             {
-                OverrideJunction(pos, Tlo_Green);
+                OverrideJunction(pos, OverrideGreen);
                 ForEachNearbyDriver(pos, delegate(Ped driver) { AccelerateAction(driver); });
                 session.Notify("~g~GREEN WAVE~w~ activated along the corridor.");
             }, null));
 
             menu.Items.Add(new MenuItem("Red Wave", delegate
             {
-                OverrideJunction(pos, Tlo_Red);
+                OverrideJunction(pos, OverrideRed);
                 ForEachNearbyDriver(pos, delegate(Ped driver) { BrakeAction(driver); });
                 session.Notify("~r~RED WAVE~w~ activated along the corridor.");
             }, null));
@@ -106,7 +106,7 @@ namespace LSNetwork.Systems
             {
                 // The only way lights return to normal cycling; the other actions leave their
                 // override in place indefinitely.
-                OverrideJunction(pos, Tlo_None);
+                OverrideJunction(pos, OverrideNone);
                 session.Notify("Signal timing ~g~restored~w~.");
             }, null));
 

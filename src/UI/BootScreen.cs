@@ -22,7 +22,7 @@ namespace LSNetwork.UI
             _timer = 0f;
             _step = 0;
             _beeped = true;
-            RawUI.PlayerBeep();
+            RawUI.PlayBeep();
         }
 
         public void Update()
@@ -32,15 +32,15 @@ namespace LSNetwork.UI
             // regardless of frame rate.
             _timer += Game.LastFrameTime;
             // Reset has beeped already, so Update plays no start beep of its own.
-            if (!_beeped) { RawUI.PlayerBeep(); _beeped = true; }
+            if (!_beeped) { RawUI.PlayBeep(); _beeped = true; }
             if (_timer >= StepSeconds)
             {
                 _timer = 0f;
                 // Steps 1 and 2 get a navigation beep; reaching 3 plays the award sound and IsDone
                 // turns true, so Update does nothing more.
                 _step++;
-                if (_step < 3) RawUI.PlayerBeep("NAV_UP_DOWN");
-                else RawUI.PlayerBeep("CHALLENGE_UNLOCKED", "HUD_AWARDS");
+                if (_step < 3) RawUI.PlayBeep("NAV_UP_DOWN");
+                else RawUI.PlayBeep("CHALLENGE_UNLOCKED", "HUD_AWARDS");
             }
         }
 

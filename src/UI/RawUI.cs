@@ -95,7 +95,7 @@ namespace LSNetwork.UI
         }
 
         /// <summary>Plays a native frontend beep.</summary>
-        public static void PlayerBeep(string sound = "SELECT", string set = "HUD_FRONTEND_DEFAULT_SOUNDSET")
+        public static void PlayBeep(string sound = "SELECT", string set = "HUD_FRONTEND_DEFAULT_SOUNDSET")
         {
             Function.Call(Hash.PLAY_SOUND_FRONTEND, -1, sound, set, true);
         }
