@@ -33,7 +33,7 @@ namespace LSNetwork.Systems
             }));
             menu.Items.Add(new MenuItem("ATM Shutdown", () => DispatchGuard(pos, session)));
             // The amount shown in the message is fixed to match the 500 credited.
-            menu.Items.Add(new MenuItem("Fake Withdrawal", () => { GivePlayerCash(500); session.Notify($"Fake withdrawal complete: ~g~+${500}~w~."); }));
+            menu.Items.Add(new MenuItem("Fake Withdrawal", () => { GivePlayerCash(500); session.Notify("Fake withdrawal complete: ~g~+$500~w~."); }));
             menu.Items.Add(new MenuItem("< Back", session.ReturnToScan));
 
             return menu;
